@@ -129,11 +129,11 @@ namespace ASCOM.SeltaVik
             // The LED setting is sent to the device as 0xff for on and 0x00 for off.
             if (m_Usb_led_sense) led_sense = 0xff; else led_sense = 0x00;
 
-            // The period is scaled in the shared static field itself, not in a copy.
-            m_Stepper_period *= 7.6;
+            // The period is scaled in a copy, so the shared field keeps the profile's value.
+            double stepper_period = m_Stepper_period * 7.6;
             // Backlash goes in the high byte and the scaled period in the low byte. For example,
             // backlash 3 and period 10 scale to 76, so (3 << 8) + 76 = 844.
-            int backlashstepperArg = (m_Backlash << 8) + (int)m_Stepper_period; //is a signed 16 bit integer in hardware
+            int backlashstepperArg = (m_Backlash << 8) + (int)stepper_period; //is a signed 16 bit integer in hardware
 
             // start temperature monitors
             LogTimer.Start();
@@ -838,6 +838,7 @@ namespace ASCOM.SeltaVik
                 if (DriverConfig.isTempCompAvailable)
                 {
                     DriverConfig.isTempCompEnabled = value;
+                    m_isTempCompEnabled = value;
                 }
                 else
                 {
