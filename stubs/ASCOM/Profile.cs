@@ -9,9 +9,14 @@ namespace ASCOM.Utilities
     {
         public string DeviceType { get; set; }
 
+        private static string KeyPath(string deviceType, string driverId, string subKey)
+        {
+            return @"Software\ASCOM\" + deviceType + @" Drivers\" + driverId + (subKey == "" ? "" : @"\" + subKey);
+        }
+
         internal static RegistryKey OpenKey(string deviceType, string driverId, string subKey, bool create)
         {
-            string path = @"Software\ASCOM\" + deviceType + @" Drivers\" + driverId + (subKey == "" ? "" : @"\" + subKey);
+            string path = KeyPath(deviceType, driverId, subKey);
             return create ? Registry.CurrentUser.CreateSubKey(path) : Registry.CurrentUser.OpenSubKey(path);
         }
 
@@ -25,7 +30,7 @@ namespace ASCOM.Utilities
 
         public void Unregister(string driverId)
         {
-            Registry.CurrentUser.DeleteSubKeyTree(@"Software\ASCOM\" + DeviceType + @" Drivers\" + driverId, false);
+            Registry.CurrentUser.DeleteSubKeyTree(KeyPath(DeviceType, driverId, ""), false);
         }
 
         public void Dispose()

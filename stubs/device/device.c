@@ -46,12 +46,17 @@ static double now(void)
     return t.tv_sec + t.tv_nsec / 1e9;
 }
 
+static const char *file_path(char *path, const char *name)
+{
+    if (!folder()) return NULL;
+    snprintf(path, 4096, "%s/%s", folder(), name);
+    return path;
+}
+
 static FILE *open_file(const char *name, const char *mode)
 {
     char path[4096];
-    if (!folder()) return NULL;
-    snprintf(path, sizeof path, "%s/%s", folder(), name);
-    return fopen(path, mode);
+    return file_path(path, name) ? fopen(path, mode) : NULL;
 }
 
 static int steps_run(void)
@@ -71,6 +76,7 @@ static void reply(int b1, int b2, int b3, int b4)
 static void command(const unsigned char *r)
 {
     FILE *f;
+    char path[4096];
     int major = 4, minor = 1, offset = r[3] | r[4] << 8 | r[5] << 16;
     long handset = 0;
     double degrees;
@@ -92,9 +98,7 @@ static void command(const unsigned char *r)
         if ((f = open_file("handset", "r"))) {
             fscanf(f, "%ld", &handset);
             fclose(f);
-            char path[4096];
-            snprintf(path, sizeof path, "%s/handset", folder());
-            unlink(path);
+            unlink(file_path(path, "handset"));
         }
         reply(handset < 0 ? 0x30 : 0x20, labs(handset) & 0xff, labs(handset) >> 8 & 0xff, 0);
         break;
