@@ -84,21 +84,21 @@ namespace ASCOM.SeltaVik
 
         /// <summary>
         /// Raised by the setup dialog. Re-detects the HID and re-runs initialise only while linked,
-        /// and any error from it is discarded.
+        /// and shows the user any error from it.
         /// </summary>
         protected virtual void MyinitiaiseHandler(object sender, EventArgs e)
         {
-            usb_Connected = usb.FindTheHid();
+            lock (usb) usb_Connected = usb.FindTheHid();
             try
             {
                 if (usb_Connected && m_Connected)
                 {
-                    initialise();
+                    lock (usb) initialise();
                 }
             }
-            // ReSharper disable once EmptyGeneralCatchClause
-            catch
+            catch (Exception ex)
             {
+                MessageBox.Show(ex.Message);
             }
         }
 
@@ -154,6 +154,7 @@ namespace ASCOM.SeltaVik
                     if (DriverConfig.theMaxIncrement > 30000)
                     {
                         DriverConfig.theMaxIncrement = 30000;
+                        m_MaxIncrement = 30000;
                         MessageBox.Show("The Max increament has been reduced to 30,000 - upgrade to PIC firmware > V4.0");
                     }
                 }
@@ -172,6 +173,7 @@ namespace ASCOM.SeltaVik
             {
                 if (usb_Connected)
                 {
+                    LogTimer.Elapsed -= OnLogEvent;
                     LogTimer.Elapsed += OnLogEvent;
 
                     //get the PIC firmware version
@@ -188,6 +190,7 @@ namespace ASCOM.SeltaVik
                             if (DriverConfig.theMaxIncrement > 30000)
                             {
                                 DriverConfig.theMaxIncrement = 30000;
+                                m_MaxIncrement = 30000;
                                 MessageBox.Show("The Max increament has been reduced to 30,000 - upgrade to PIC firmware > V4.0");
                             }
                         }
@@ -223,6 +226,7 @@ namespace ASCOM.SeltaVik
                     LogTimer.Interval = 1000;// 1000ms
                     LogTimer.Enabled = true;
 
+                    MoveTimer.Elapsed -= OnMotorEvent;
                     MoveTimer.Elapsed += OnMotorEvent;
                     MoveTimer.Interval = 250;
                     MoveTimer.Enabled = true;
@@ -240,6 +244,9 @@ namespace ASCOM.SeltaVik
             else// link not false
             {
                 m_Connected = false;
+                usb_Connected = false;
+                LogTimer.Stop();
+                MoveTimer.Stop();
                 // The position is saved so initialSetup restores it at the next start.
                 DriverConfig.theCurrentPosition = m_Position;
 
@@ -575,19 +582,37 @@ namespace ASCOM.SeltaVik
 
         private void OnMotorEvent(object source, ElapsedEventArgs e)
         {
-            // Same pattern as the log tick, so motor polls never run concurrently.
+            // Same pattern as the log tick, so motor polls never run concurrently; a failed poll
+            // still restarts the timer while the controller is connected.
             MoveTimer.Stop();
-            MotorMoving();
-            MoveTimer.Start();
+            try
+            {
+                lock (usb) MotorMoving();
+            }
+            finally
+            {
+                if (usb_Connected) MoveTimer.Start();
+            }
         }
         private void OnLogEvent(object source, ElapsedEventArgs e)
         {
             // System.Timers.Timer raises Elapsed on the thread pool. Stopping the timer for the
-            // whole handler keeps ticks from overlapping while USB exchanges are in progress.
+            // whole handler keeps ticks from overlapping, and the usb lock keeps them apart from
+            // the motor poll and the client's calls while USB exchanges are in progress. A failed
+            // tick still restarts the timer, but only while linked.
             LogTimer.Stop();
-            CompensationLogging();
-            ManualUpdate();
-            LogTimer.Start();
+            try
+            {
+                lock (usb)
+                {
+                    CompensationLogging();
+                    ManualUpdate();
+                }
+            }
+            finally
+            {
+                if (m_Connected) LogTimer.Start();
+            }
         }
 
         /// <summary>
@@ -673,12 +698,12 @@ namespace ASCOM.SeltaVik
         /// <summary>Immediately stops a focuser motion.</summary>
         public void Halt()
         {
-            MotorMoving(); // get latest number or we could get huge overshoot
+            lock (usb) MotorMoving(); // get latest number or we could get huge overshoot
             // A halt is sent only if the device still reports motion; otherwise the position set
             // by the move stands.
             if (m_Moving)
             {
-                HaltMoving();
+                lock (usb) HaltMoving();
             }
         }
 
@@ -729,13 +754,13 @@ namespace ASCOM.SeltaVik
             set
             {
                 // Link reports the result of HID detection straight away. establishLink runs on a
-                // pool thread, so the setter returns before the link work finishes.
-                m_Connected = usb.FindTheHid();
+                // pool thread, and the setter waits for it, so its errors reach the caller.
+                lock (usb) m_Connected = usb.FindTheHid();
                 usb_Connected = m_Connected;
                 // A disconnect request always reports unlinked, whatever detection found.
                 if (!value) m_Connected = false;
                 DelegateWithParameters dele = new DelegateWithParameters(establishLink);
-                dele.BeginInvoke(value, null, null);
+                lock (usb) dele.EndInvoke(dele.BeginInvoke(value, null, null));
                 linkDone = true;
             }
         }
@@ -780,7 +805,7 @@ namespace ASCOM.SeltaVik
                 MoveTimer.Start(); // Start updating the position independently
                 try
                 {
-                    MoveTheFocuser(input, DriverConfig.clientReverse);
+                    lock (usb) MoveTheFocuser(input, DriverConfig.clientReverse);
                 }
                 catch
                 {
@@ -868,7 +893,7 @@ namespace ASCOM.SeltaVik
                 double Sensor1 = 0;
                 for (int i = 0; i < 5; i++)
                 {
-                    Sensor1 = GetTheTemperature();
+                    lock (usb) Sensor1 = GetTheTemperature();
                     if (isTempProbePresent && Sensor1 != 0)
                     {
                         // if ok break out of loop

@@ -128,8 +128,9 @@ namespace ASCOM.SeltaVik
           {
             hidUsage = MyHid.GetHidUsage(MyHid.Capabilities);
 
-            //  Get a handle for reading Input reports.
+            //  Get a handle for reading Input reports, closing the one of an earlier search.
 
+            if (readHandle != null) readHandle.Close();
             readHandle = FileIO.CreateFile(myDevicePathName, GENERIC_READ, FILE_SHARE_READ_WRITE, IntPtr.Zero, OPEN_EXISTING, 0, 0);
 
             if ((readHandle.IsInvalid))
@@ -139,6 +140,7 @@ namespace ASCOM.SeltaVik
             else
             {
               //  Get a handle for writing Output reports.
+              if (writeHandle != null) writeHandle.Close();
               writeHandle = FileIO.CreateFile(myDevicePathName, GENERIC_WRITE, FILE_SHARE_READ_WRITE, IntPtr.Zero, OPEN_EXISTING, 0, 0);
               // Discards input reports queued before this connection, so the first read returns a
               // fresh one.
@@ -297,13 +299,14 @@ namespace ASCOM.SeltaVik
             Hid.InputReportViaInterruptTransfer Reader = new Hid.InputReportViaInterruptTransfer();
             ReadInputReportDelegate readInReport = new ReadInputReportDelegate(Reader.Read);
             // The delegate travels as the async state so that GetInputReportData can call
-            // EndInvoke on it; any exception while starting the read is swallowed.
+            // EndInvoke on it; an exception while starting the read reaches the caller.
             readInReport.BeginInvoke(hidHandle, readHandle, writeHandle, ref myDeviceDetected, ref inputReportBuffer, ref success, new AsyncCallback(GetInputReportData), readInReport);
           }
         }
       }
       catch
       {
+        throw;
       }
     }
     private void frmMain_Closed(System.Object eventSender, System.EventArgs eventArgs)
@@ -351,9 +354,10 @@ namespace ASCOM.SeltaVik
           }
         }
       }
+      // The callback runs on a pool thread with no caller to hand an error to, and an exception
+      // thrown from it would end the process.
       catch
       {
-        throw;
       }
     }
 

@@ -29,11 +29,12 @@ namespace ASCOM.SeltaVik.Tests
         }
 
         [Fact]
-        public void LinkReadsFalseWithNoControllerPluggedIn()
+        public void LinkFailsAndReadsFalseWithNoControllerPluggedIn()
         {
             Environment.SetEnvironmentVariable("SELTAVIK_DEVICE", null);
             Focuser driver = new Focuser();
-            driver.Link = true;
+            Exception error = Assert.Throws<Exception>(() => driver.Link = true);
+            Assert.Equal("Could not connect to SeltaVik USB device !", error.Message);
             Assert.False(driver.Link);
         }
 
@@ -131,6 +132,15 @@ namespace ASCOM.SeltaVik.Tests
             Linked();
             WaitFor(() => File.Exists(log) && File.ReadAllText(log).Contains("Temperature = 18.25  Position = 25000"));
             File.Delete(log);
+
+            // A tick that cannot write the log does not stop the later ones.
+            Directory.CreateDirectory(log);
+            Write("temperature", "19.5");
+            Thread.Sleep(1500);
+            Directory.Delete(log);
+            Write("temperature", "20.75");
+            WaitFor(() => File.Exists(log) && File.ReadAllText(log).Contains("Temperature = 20.75"));
+            File.Delete(log);
         }
 
         [Fact]
@@ -152,6 +162,10 @@ namespace ASCOM.SeltaVik.Tests
             focuser.Link = false;
             Assert.False(focuser.Link);
             WaitFor(() => DriverConfig.theCurrentPosition == 25200);
+            Assert.False(Focuser.usb_Connected);
+            Write("handset", "300");
+            Thread.Sleep(1500);
+            Assert.Equal(25200, focuser.Position);
             Assert.Equal(25200, new Focuser().Position);
         }
     }

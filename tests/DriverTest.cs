@@ -63,7 +63,7 @@ namespace ASCOM.SeltaVik.Tests
             {
                 WaitFor(() => !focuser.IsMoving, 30);
                 focuser.Link = false;
-                // Lets the unlinked driver's timers run into its closed handles and stop.
+                // Lets a tick already under way at the unlink finish.
                 Thread.Sleep(1500);
             }
             Environment.SetEnvironmentVariable("SELTAVIK_DEVICE", null);
