@@ -753,14 +753,14 @@ namespace ASCOM.SeltaVik
             }
             set
             {
-                // Link reports the result of HID detection straight away. establishLink runs on a
-                // pool thread, and the setter waits for it, so its errors reach the caller.
+                // Link reports the result of HID detection straight away. establishLink runs on the
+                // caller's thread, so its errors reach the caller.
                 lock (usb) m_Connected = usb.FindTheHid();
                 usb_Connected = m_Connected;
                 // A disconnect request always reports unlinked, whatever detection found.
                 if (!value) m_Connected = false;
                 DelegateWithParameters dele = new DelegateWithParameters(establishLink);
-                lock (usb) dele.EndInvoke(dele.BeginInvoke(value, null, null));
+                lock (usb) dele(value);
                 linkDone = true;
             }
         }
