@@ -86,7 +86,7 @@ namespace ASCOM.SeltaVik
         /// Raised by the setup dialog. Re-detects the HID and re-runs initialise only while linked,
         /// and shows the user any error from it.
         /// </summary>
-        protected virtual void MyinitiaiseHandler(object sender, EventArgs e)
+        protected virtual void MyInitialiseHandler(object sender, EventArgs e)
         {
             lock (usb) usb_Connected = usb.FindTheHid();
             try
@@ -842,7 +842,7 @@ namespace ASCOM.SeltaVik
         public void SetupDialog()
         {
             SetupDialogForm F = new SetupDialogForm();
-            F.initialiseEvent += MyinitiaiseHandler;
+            F.initialiseEvent += MyInitialiseHandler;
 
             F.ShowDialog();
         }
