@@ -730,8 +730,7 @@ namespace ASCOM.SeltaVik
         {
             get
             {
-                string Source = "SeltaVik " + DriverConfig.thePCVersion;
-                return Source;
+                return "SeltaVik " + DriverConfig.thePCVersion;
             }
         }
 
@@ -759,8 +758,7 @@ namespace ASCOM.SeltaVik
                 usb_Connected = m_Connected;
                 // A disconnect request always reports unlinked, whatever detection found.
                 if (!value) m_Connected = false;
-                DelegateWithParameters dele = new DelegateWithParameters(establishLink);
-                lock (usb) dele(value);
+                lock (usb) establishLink(value);
                 linkDone = true;
             }
         }

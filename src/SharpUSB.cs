@@ -346,10 +346,10 @@ namespace ASCOM.SeltaVik
             // Appends the first four bytes of each successful report to the file, one number per
             // line; the report must hold at least four bytes.
             dbgLog = new StreamWriter(@"c:\debug_test.txt", true);
-            dbgLog.WriteLine((Int32)readBuffer[0]);
-            dbgLog.WriteLine((Int32)readBuffer[1]);
-            dbgLog.WriteLine((Int32)readBuffer[2]);
-            dbgLog.WriteLine((Int32)readBuffer[3]);
+            dbgLog.WriteLine(readBuffer[0]);
+            dbgLog.WriteLine(readBuffer[1]);
+            dbgLog.WriteLine(readBuffer[2]);
+            dbgLog.WriteLine(readBuffer[3]);
             dbgLog.Close();
           }
         }
