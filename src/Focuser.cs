@@ -140,7 +140,6 @@ namespace ASCOM.SeltaVik
 
             //get the PIC firmware version
             usb.ExchangeOutputReports(0x40, 0, 0);
-            Okay = false;
             Okay = usb.ExInputReports(ref BufferIn);
             if (Okay)
             {
@@ -315,7 +314,6 @@ namespace ASCOM.SeltaVik
             bool Okay = false;
             byte[] BufferIn = null;
             int Mode, _ticks;
-            Okay = false;
             if (usb_Connected)
             {
                 usb.ExchangeOutputReports(0x10, 0x00, 0x00);
@@ -353,7 +351,6 @@ namespace ASCOM.SeltaVik
             bool Okay = false;
             byte[] BufferIn = null;
             int Mode, _ticks;
-            Okay = false;
             if (usb_Connected)
             {
                 usb.ExchangeOutputReports(0x20, 0x00, 0x00);
@@ -377,7 +374,6 @@ namespace ASCOM.SeltaVik
             bool Okay = false;
             byte[] BufferIn = null;
             int Mode, _ticks;
-            Okay = false;
             if (!usb_Connected) usb_Connected = usb.FindTheHid();
             if (usb_Connected)
             {
@@ -529,7 +525,6 @@ namespace ASCOM.SeltaVik
             {
                 usb.ExchangeOutputReports(0x50, 0x00, 0x00);
             }
-            Okay = false;
             Okay = usb.ExInputReports(ref BufferIn);
             if (Okay)
             {

@@ -71,7 +71,6 @@ namespace ASCOM.SeltaVik
 
         if (deviceFound == true)
         {
-          memberIndex = 0;
           do
           {
             //  Open a handle to the device without requesting Read or Write access.
@@ -203,7 +202,6 @@ namespace ASCOM.SeltaVik
 
       try
       {
-        success = false;
         if (!((readHandle.IsInvalid) || (writeHandle.IsInvalid)))
         {
           if (MyHid.Capabilities.OutputReportByteLength > 0)
@@ -249,7 +247,6 @@ namespace ASCOM.SeltaVik
       
       try
       {
-        success = false;
         if (!((readHandle.IsInvalid) || (writeHandle.IsInvalid)))
         {
           if (MyHid.Capabilities.InputReportByteLength > 0)
@@ -290,7 +287,6 @@ namespace ASCOM.SeltaVik
 
       try
       {
-        success = false;
         if (!((readHandle.IsInvalid) || (writeHandle.IsInvalid)))
         {
           if (MyHid.Capabilities.InputReportByteLength > 0)
