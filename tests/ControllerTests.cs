@@ -22,9 +22,8 @@ namespace ASCOM.SeltaVik.Tests
 
             focuser.Link = false;
             Assert.False(focuser.Link);
-            Thread.Sleep(500);
             focuser.Link = true;
-            WaitFor(() => Reports().Count(r => r.StartsWith("00 30")) == 2);
+            Assert.Equal(2, Reports().Count(r => r.StartsWith("00 30")));
             Assert.Equal(2, Reports().Count(r => r == "00 30 ff 0f 05 00 00 00"));
         }
 
@@ -161,7 +160,7 @@ namespace ASCOM.SeltaVik.Tests
             WaitFor(() => !focuser.IsMoving);
             focuser.Link = false;
             Assert.False(focuser.Link);
-            WaitFor(() => DriverConfig.theCurrentPosition == 25200);
+            Assert.Equal(25200, DriverConfig.theCurrentPosition);
             Assert.False(Focuser.usb_Connected);
             Write("handset", "300");
             Thread.Sleep(1500);

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using Microsoft.Win32;
+using Xunit;
 
 namespace ASCOM.SeltaVik.Tests
 {
@@ -22,12 +23,12 @@ namespace ASCOM.SeltaVik.Tests
             Environment.SetEnvironmentVariable("SELTAVIK_DEVICE", Device);
         }
 
-        /// <summary>A new Focuser, linked once the controller has received its settings.</summary>
+        /// <summary>A new Focuser, linked; the controller has received its settings when Link returns.</summary>
         protected Focuser Linked()
         {
             focuser = new Focuser();
             focuser.Link = true;
-            WaitFor(() => Reports().Any(r => r.StartsWith("00 30")));
+            Assert.Contains(Reports(), r => r.StartsWith("00 30"));
             return focuser;
         }
 
